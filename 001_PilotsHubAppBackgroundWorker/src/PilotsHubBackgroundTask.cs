@@ -1,0 +1,48 @@
+using System.Threading;
+using Windows.ApplicationModel.Background;
+
+using PilotsHubApp.Common.BackgroundTask;
+
+namespace PilotsHubApp.BackgroundWorker
+{
+    /// <summary>
+    /// Background entry point that registers the tasks for the "windowsphone" form factor.
+    /// </summary>
+    public sealed class PilotsHubBackgroundTask : IBackgroundTask
+    {
+        CancellationTokenSource _cancelTokenSource;
+
+        public async void Run(IBackgroundTaskInstance taskInstance)
+        {
+            if (taskInstance != null)
+            {
+                BackgroundTaskDeferral deferral = null;
+                try
+                {
+                    _cancelTokenSource = new CancellationTokenSource();
+                    deferral = taskInstance.GetDeferral();
+                    taskInstance.Canceled += new BackgroundTaskCanceledEventHandler(OnCanceled);
+                    // Wait blocks until registration ends or cancellation fires; a canceled wait
+                    // throws OperationCanceledException, which this method does not catch.
+                    PreinstallTaskWorker.RunTask("windowsphone").Wait(_cancelTokenSource.Token);
+                }
+                finally
+                {
+                    // The deferral is completed whatever happens, so the system can end the task.
+                    if (deferral != null)
+                    {
+                        deferral.Complete();
+                    }
+                }
+            }
+        }
+
+        private void OnCanceled(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)
+        {
+            if(null != _cancelTokenSource)
+            {
+                _cancelTokenSource.Cancel();
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Windows.ApplicationModel.Background;
+
+namespace PilotsHubApp.BackgroundWorker
+{
+    public sealed class PilotsHubBackgroundTasks : IBackgroundTask
+    {
+        /// <summary>
+        /// Delegates all work to ToastBackgroundTask on the same task instance.
+        /// </summary>
+        public void Run(IBackgroundTaskInstance taskInstance)
+        {
+            new ToastBackgroundTask().Run(taskInstance);
+        }
+    }
+}
