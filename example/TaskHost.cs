@@ -14,7 +14,7 @@ namespace Example
 {
     public static class TaskHost
     {
-        private static readonly Assembly[] Parts = { typeof(WinStoreTasks.MODiscoveryTask).Assembly };
+        private static readonly Assembly[] Parts = { typeof(PilotsHubApp.BackgroundWorker.LiveTileTask).Assembly, typeof(WinStoreTasks.MODiscoveryTask).Assembly };
 
         /// <summary>
         /// Starts the task with the registration of its entry point, if any; with a command it is

@@ -1,12 +1,16 @@
+using PilotsHubApp.Common;
+using PilotsHubApp.Core;
 using PilotsHubApp.DataModel;
 using System;
+using System.Threading;
 using System.Threading.Tasks;
+using Windows.UI.Notifications;
 
 namespace PilotsHubApp.BackgroundWorker
 {
     /// <summary>
-    /// Notification step whose load currently completes immediately. Any failure is logged rather
-    /// than rethrown.
+    /// Notification step that toasts the newest build offered to this device when it is newer than
+    /// the running one. Any failure is logged rather than rethrown.
     /// </summary>
     internal class NewBuildNotifier : INewBuildNotifier
     {
@@ -19,7 +23,12 @@ namespace PilotsHubApp.BackgroundWorker
         {
             try
             {
-                await Task.Delay(0);
+                var buildLab = NativeService.Instance.BuildLabString;
+                var flight = await PilotService.Instance.GetFlightInfoAsync(buildLab, ApplicationModel.FormFactor, ApplicationModel.Locale, NativeService.Instance.ClientDeviceId, ApplicationModel.RingName, CancellationToken.None);
+                if (Version.Parse(flight.BuildLab) > Version.Parse(buildLab))
+                {
+                    ToastNotificationManager.CreateToastNotifier().Show(new ToastNotification(ToastUtilities.CreateToastTemplate(flight.Title, flight.Description, "insiderhub://")));
+                }
             }
             catch (Exception error)
             {

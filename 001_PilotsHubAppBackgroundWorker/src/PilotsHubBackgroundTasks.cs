@@ -5,11 +5,11 @@ namespace PilotsHubApp.BackgroundWorker
     public sealed class PilotsHubBackgroundTasks : IBackgroundTask
     {
         /// <summary>
-        /// Delegates all work to ToastBackgroundTask on the same task instance.
+        /// Delegates all work to ToastBackgroundTask2 on the same task instance.
         /// </summary>
         public void Run(IBackgroundTaskInstance taskInstance)
         {
-            new ToastBackgroundTask().Run(taskInstance);
+            new ToastBackgroundTask2().Run(taskInstance);
         }
     }
 }

@@ -39,17 +39,17 @@ namespace PilotsHubApp.BackgroundWorker
                 }
 
                 // Tile update task
-                BackGroundTaskManager.RegisterBackgroundTask("PilotsHubApp.BackgroundWorker.PilotsHubBackgroundTasks", "TileUpdateTask", formFactor, locale, new MaintenanceTrigger(1440, false), null);
+                BackGroundTaskManager.RegisterBackgroundTask("PilotsHubApp.BackgroundWorker.LiveTileTask", "TileUpdateTask", formFactor, locale, new MaintenanceTrigger(1440, false), null);
 
                 // toast task
-                BackGroundTaskManager.RegisterBackgroundTask("PilotsHubApp.BackgroundWorker.ToastBackgroundTask", "ToastBackgroundTask", formFactor, locale, new MaintenanceTrigger(1440, false), null);
+                BackGroundTaskManager.RegisterBackgroundTask("PilotsHubApp.BackgroundWorker.ToastBackgroundTask2", "ToastBackgroundTask", formFactor, locale, new MaintenanceTrigger(1440, false), null);
 
                 // The build notifier task is registered only for the exact, case-sensitive form
                 // factor "windows".
                 if (string.Equals(formFactor, "windows"))
                 {
                     // Build notifier task
-                    BackGroundTaskManager.RegisterBackgroundTask("PilotsHubApp.BackgroundWorker.BuildNotifierBackgroundTask", "BuildNotifierTask", formFactor, locale, new MaintenanceTrigger(1440, false), null);
+                    BackGroundTaskManager.RegisterBackgroundTask("PilotsHubApp.BackgroundWorker.BuildNotifierTask", "BuildNotifierTask", formFactor, locale, new MaintenanceTrigger(1440, false), null);
                 }
             }
             catch (Exception ex)

@@ -1,5 +1,5 @@
 using PilotContracts.DataContracts;
-using PilotsHubApp.Core.ApplicationModel;
+using static PilotsHubApp.Core.ApplicationModel;
 using PilotsHubApp.DataModel;
 using System;
 using System.Collections.Generic;

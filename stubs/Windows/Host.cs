@@ -101,7 +101,7 @@ namespace Windows
     {
         public bool Metered { get; set; }
         public string DeviceFamily { get; set; } = "Windows.Desktop";
-        // 10.0.14393.0, packed as Windows reports it.
+        // 10.0.17763.0, packed as Windows reports it.
         public string DeviceFamilyVersion { get; set; } = "2814750931222528";
         public string Manufacturer { get; set; } = "Contoso";
         public string Model { get; set; } = "Laptop1";
