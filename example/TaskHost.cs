@@ -17,14 +17,16 @@ namespace Example
         private static readonly Assembly[] Parts = { typeof(PilotsHubApp.BackgroundWorker.LiveTileTask).Assembly, typeof(WinStoreTasks.MODiscoveryTask).Assembly };
 
         /// <summary>
-        /// Starts the task with the registration of its entry point, if any; with a command it is
-        /// the store configuration app service, sent one request whose reply is returned.
+        /// Starts the task with the registration of its entry point, else with an unregistered one
+        /// named by the entry point; with a command it is the store configuration app service, sent
+        /// one request whose reply is returned.
         /// </summary>
         public static async Task<ValueSet> RunAsync(string entryPoint, string command = null)
         {
             var type = Parts.Select(part => part.GetType(entryPoint)).FirstOrDefault(t => t != null)
                 ?? throw new ArgumentException("No background task " + entryPoint);
-            var registration = BackgroundTaskRegistration.AllTasks.Values.FirstOrDefault(r => r.TaskEntryPoint == entryPoint);
+            var registration = BackgroundTaskRegistration.AllTasks.Values.FirstOrDefault(r => r.TaskEntryPoint == entryPoint)
+                ?? new BackgroundTaskRegistration { Name = entryPoint, TaskEntryPoint = entryPoint };
             var connection = command == null ? null : new AppServiceConnection();
             var instance = new BackgroundTaskInstance(registration, connection == null ? null : new AppServiceTriggerDetails("microsoft-storeconfig", connection));
 

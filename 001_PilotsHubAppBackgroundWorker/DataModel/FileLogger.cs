@@ -11,22 +11,22 @@ namespace PilotsHubApp.DataModel
     public sealed class FileLogger
     {
         private readonly object _lock = new object();
-        private string _path;
+        private bool _initialized;
 
         public static FileLogger Instance { get; } = new FileLogger();
 
         public void InitilizeInternal()
         {
-            _path = Path.Combine(ApplicationData.Current.LocalFolder.Path, "PilotsHubApp.log");
+            _initialized = true;
         }
 
         public void Log(string level, string message)
         {
             lock (_lock)
             {
-                if (_path != null)
+                if (_initialized)
                 {
-                    File.AppendAllText(_path, string.Format(CultureInfo.InvariantCulture, "{0:O} {1}: {2}{3}", DateTime.Now, level, message, Environment.NewLine));
+                    File.AppendAllText(Path.Combine(ApplicationData.Current.LocalFolder.Path, "PilotsHubApp.log"), string.Format(CultureInfo.InvariantCulture, "{0:O} {1}: {2}{3}", DateTime.Now, level, message, Environment.NewLine));
                 }
             }
         }
