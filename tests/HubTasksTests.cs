@@ -32,6 +32,15 @@ namespace Tests
 
         private void ServeUser(bool hasAccess, bool isExternal) => Serve("pilot/user", $"{{\"HasAccessToContent\":{hasAccess.ToString().ToLowerInvariant()},\"IsExternal\":{isExternal.ToString().ToLowerInvariant()}}}");
 
+        private async Task FirstToastRun(string task)
+        {
+            await Run("WindowsPreinstallBackgroundTask");
+            ServeUser(true, false);
+            Serve("pilot/toasts", $"[{Item("q1", "Mission")}]");
+            await Run(task);
+            Assert.Contains("\"q1\"", ToastRecord());
+        }
+
         [Fact]
         public async Task Preinstall_tasks_register_each_daily_task_once_under_a_name_that_decodes()
         {
@@ -75,13 +84,8 @@ namespace Tests
         [Fact]
         public async Task ToastBackgroundTask2_stores_the_first_items_then_toasts_a_new_one_and_registers_the_push_channel()
         {
-            await Run("WindowsPreinstallBackgroundTask");
-            ServeUser(true, false);
-            Serve("pilot/toasts", $"[{Item("q1", "Mission")}]");
-
-            await Run("ToastBackgroundTask2");
+            await FirstToastRun("ToastBackgroundTask2");
             Assert.Empty(Host.State.Toasts);
-            Assert.Contains("\"q1\"", ToastRecord());
             Assert.Contains("notify.invalid", Served("pilot/channels/" + Host.State.Device.DeviceId));
 
             Serve("pilot/toasts", $"[{Item("q1", "Mission")},{Item("q2", "Mission")}]");
@@ -92,10 +96,7 @@ namespace Tests
         [Fact]
         public async Task Toaster_summarizes_several_unread_items_skips_viewed_ones_and_keeps_only_served_items()
         {
-            await Run("WindowsPreinstallBackgroundTask");
-            ServeUser(true, false);
-            Serve("pilot/toasts", $"[{Item("q1", "Mission")}]");
-            await Run("ToastBackgroundTask2");
+            await FirstToastRun("ToastBackgroundTask2");
 
             Serve("pilot/toasts", $"[{Item("q2", "Mission", true)},{Item("a1", "Announcement")},{Item("l1", "Alert")}]");
             await Run("ToastBackgroundTask2");
@@ -132,11 +133,7 @@ namespace Tests
         [Fact]
         public async Task PilotsHubBackgroundTasks_runs_the_daily_toasts_and_ToastBackgroundTask_registers_the_device_and_toasts_its_items()
         {
-            await Run("WindowsPreinstallBackgroundTask");
-            ServeUser(true, false);
-            Serve("pilot/toasts", $"[{Item("q1", "Mission")}]");
-            await Run("PilotsHubBackgroundTasks");
-            Assert.Contains("\"q1\"", ToastRecord());
+            await FirstToastRun("PilotsHubBackgroundTasks");
 
             Serve("pilot/devicetoasts", $"{{\"Toasts\":[{Item("a1", "Announcement")}]}}");
             await Run("ToastBackgroundTask");
