@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Example;
 using Windows;
@@ -101,10 +100,12 @@ namespace Tests
         }
 
         [Fact]
-        public async Task A_failed_discovery_leaves_the_count_at_zero_and_an_unreadable_count_reads_as_a_first_run()
+        public async Task A_failed_discovery_ends_the_task_leaves_the_count_at_zero_and_an_unreadable_count_reads_as_a_first_run()
         {
-            await Assert.ThrowsAsync<HttpRequestException>(async () => await new MODiscoveryTask().RunTestHook(new BackgroundTaskInstance(null, null)));
+            await TaskHost.RunAsync("WinStoreTasks.MODiscoveryTask").WaitAsync(TimeSpan.FromSeconds(10));
+            await TaskHost.RunAsync("WinStoreTasks.OemDiscoveryTask").WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Equal(0, TaskSettings.MODiscoveryTaskRunCount);
+            Assert.Equal(0, TaskSettings.OEMDiscoveryTaskRunCount);
 
             Serve("storeconfig/mo/Operator1", OperatorConfig);
             TaskSettings.SetStringValue("MODiscoveryTaskCount", "not a number");

@@ -72,7 +72,10 @@ namespace PilotsHubApp.BackgroundWorker
                     await _newBuildNotifier.Notify();
                 }
             }
-            catch (Exception) { }
+            catch (Exception error)
+            {
+                AppLogger.LogError("Build Notifier task failed", error);
+            }
         }
 
         private void OnCanceled(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)

@@ -62,8 +62,8 @@ namespace PilotsHubApp.BackgroundWorker
 
         /// <summary>
         /// The task name carries the locale, so services must be initialized from it before any
-        /// network or resource call. Every exception is swallowed here, so Run never sees a failure
-        /// from this path.
+        /// network or resource call. Every exception is logged here, so Run sees a failure from this
+        /// path only when logging itself fails.
         /// </summary>
         private async Task UpdateLiveTilesIfNeeded(IBackgroundTaskInstance taskInstance)
         {
@@ -82,7 +82,10 @@ namespace PilotsHubApp.BackgroundWorker
                     UpdateTiles(data);
                 }
             }
-            catch (Exception) { }
+            catch (Exception error)
+            {
+                AppLogger.LogError("Tile update task failed", error);
+            }
         }
 
         private void OnCanceled(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)

@@ -1,7 +1,9 @@
+using System;
 using System.Threading;
 using Windows.ApplicationModel.Background;
 
 using PilotsHubApp.Common.BackgroundTask;
+using PilotsHubApp.DataModel;
 
 namespace PilotsHubApp.BackgroundWorker
 {
@@ -23,8 +25,18 @@ namespace PilotsHubApp.BackgroundWorker
                     deferral = taskInstance.GetDeferral();
                     taskInstance.Canceled += new BackgroundTaskCanceledEventHandler(OnCanceled);
                     // Wait blocks until registration ends or cancellation fires; a canceled wait
-                    // throws OperationCanceledException, which this method does not catch.
+                    // throws OperationCanceledException, which is logged below.
                     PreinstallTaskWorker.RunTask("windowsphone").Wait(_cancelTokenSource.Token);
+                }
+                catch (Exception ex)
+                {
+                    try
+                    {
+                        AppLogger.LogError("Preinstall task failed", ex);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
                 finally
                 {

@@ -37,21 +37,31 @@ namespace WinStoreTasks
             BackgroundTaskDeferral deferral = taskInstance.GetDeferral();
             taskInstance.Canceled += OnCanceled;
 
-            LogInformation("MODiscoveryTask fired, Suspend Count={0}", taskInstance.SuspendedCount);
-            await MODiscoveryController.EnsureFreshnessAsync(true);
-            long MODiscoveryTaskRunCount = TaskSettings.MODiscoveryTaskRunCount;
-            // A stored count of zero marks the first run, so re-registration happens only then.
-            if (MODiscoveryTaskRunCount == 0)
+            try
             {
-                await TaskRegistrar.ReregisterMODiscoveryTask();
-            }
-            // Saved only after refresh and re-registration return, so a throw leaves the count at
-            // zero and the next run tries again.
-            TaskSettings.MODiscoveryTaskRunCount = ++MODiscoveryTaskRunCount;
+                LogInformation("MODiscoveryTask fired, Suspend Count={0}", taskInstance.SuspendedCount);
+                await MODiscoveryController.EnsureFreshnessAsync(true);
+                long MODiscoveryTaskRunCount = TaskSettings.MODiscoveryTaskRunCount;
+                // A stored count of zero marks the first run, so re-registration happens only then.
+                if (MODiscoveryTaskRunCount == 0)
+                {
+                    await TaskRegistrar.ReregisterMODiscoveryTask();
+                }
+                // Saved only after refresh and re-registration return, so a throw leaves the count at
+                // zero and the next run tries again.
+                TaskSettings.MODiscoveryTaskRunCount = ++MODiscoveryTaskRunCount;
 
-            LogInformation("MODiscoveryTask end, Run Count={0}", MODiscoveryTaskRunCount);
-            // Complete is reached only when nothing above throws.
-            deferral?.Complete();
+                LogInformation("MODiscoveryTask end, Run Count={0}", MODiscoveryTaskRunCount);
+            }
+            catch (Exception ex)
+            {
+                LogExceptionCatch(ex, "MODiscoveryTask: Failed to run. ");
+            }
+            finally
+            {
+                // Completed on failure too, so the system can end the task.
+                deferral?.Complete();
+            }
         }
 
         private void OnCanceled(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)

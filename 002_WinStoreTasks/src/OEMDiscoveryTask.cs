@@ -35,20 +35,31 @@ namespace WinStoreTasks
             BackgroundTaskDeferral deferral = taskInstance.GetDeferral();
             taskInstance.Canceled += OnCanceled;
 
-            LogVerbose("OEMDiscoveryTask fired, Suspend Count={0}", taskInstance.SuspendedCount);
-            await OemDiscoveryController.EnsureFreshnessAsync();
-            long OEMDiscoveryTaskRunCount = TaskSettings.OEMDiscoveryTaskRunCount;
-            // Zero means this is the first run, the only time the task re-registers itself.
-            if (OEMDiscoveryTaskRunCount == 0)
+            try
             {
-                await TaskRegistrar.ReregisterOemDiscoveryTask();
-            }
-            // Written after the awaits, so a failure before this keeps the count at zero for a
-            // retry.
-            TaskSettings.OEMDiscoveryTaskRunCount = ++OEMDiscoveryTaskRunCount;
+                LogVerbose("OEMDiscoveryTask fired, Suspend Count={0}", taskInstance.SuspendedCount);
+                await OemDiscoveryController.EnsureFreshnessAsync();
+                long OEMDiscoveryTaskRunCount = TaskSettings.OEMDiscoveryTaskRunCount;
+                // Zero means this is the first run, the only time the task re-registers itself.
+                if (OEMDiscoveryTaskRunCount == 0)
+                {
+                    await TaskRegistrar.ReregisterOemDiscoveryTask();
+                }
+                // Written after the awaits, so a failure before this keeps the count at zero for a
+                // retry.
+                TaskSettings.OEMDiscoveryTaskRunCount = ++OEMDiscoveryTaskRunCount;
 
-            LogVerbose("OEMDiscoveryTask end, Run Count={0}", OEMDiscoveryTaskRunCount);
-            deferral?.Complete();
+                LogVerbose("OEMDiscoveryTask end, Run Count={0}", OEMDiscoveryTaskRunCount);
+            }
+            catch (Exception ex)
+            {
+                LogExceptionCatch(ex, "OEMDiscoveryTask: Failed to run. ");
+            }
+            finally
+            {
+                // Completed on failure too, so the system can end the task.
+                deferral?.Complete();
+            }
         }
 
         private void OnCanceled(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)

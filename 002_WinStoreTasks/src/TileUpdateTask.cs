@@ -36,7 +36,6 @@ namespace WinStoreTasks
             catch (Exception ex)
             {
                 Log.LogExceptionCatch(ex, "LiveTile: Failed to run TileUpdateTask. ");
-                deferral.Complete();
             }
 
             Log.LogVerbose("LiveTile: TileUpdateTask completed");
