@@ -56,9 +56,9 @@ namespace PilotsHubApp.BackgroundWorker
         {
             try
             {
-                string taskName, token, locale;
+                string taskName, formFactor, locale;
 
-                BackGroundTaskManager.DecodeBackGroundTaskName(taskInstance.Task.Name, out taskName, out token, out locale);
+                BackGroundTaskManager.DecodeBackGroundTaskName(taskInstance.Task.Name, out taskName, out formFactor, out locale);
                 InitializeCoreAppServices(locale);
 
                 // Checks short-circuit in order, so no sign-in happens on a metered network. A

@@ -69,9 +69,9 @@ namespace PilotsHubApp.BackgroundWorker
         {
             try
             {
-                string taskName, token, locale;
+                string taskName, formFactor, locale;
 
-                BackGroundTaskManager.DecodeBackGroundTaskName(taskInstance.Task.Name, out taskName, out token, out locale);
+                BackGroundTaskManager.DecodeBackGroundTaskName(taskInstance.Task.Name, out taskName, out formFactor, out locale);
                 InitializeCoreAppServices(locale);
 
                 // Tiles are only fetched on an unmetered network. Otherwise the existing tile

@@ -35,20 +35,20 @@ namespace PilotsHubApp.BackgroundWorker
         /// </summary>
         protected DeviceRegistrationMessage CreateDeviceRegistrationMessage()
         {
-            var deatails = new DeviceDetailsUwp("androidSample");
+            var details = new DeviceDetailsUwp("androidSample");
 
             var deviceRegMesg = new DeviceRegistrationMessage
             {
-                Details = deatails,
+                Details = details,
                 DeviceId = PilotsService.Instance.DeviceId,
                 MemberId = PilotsService.Instance.MemberId,
                 MemberSecret = PilotsService.Instance.MemberSecret,
             };
             // Blocks on channel creation; the channel URI and expiry are sent with every run.
-            var registartion = PushNotificationChannelManager.CreatePushNotificationChannelForApplicationAsync().AsTask().Result;
+            var channel = PushNotificationChannelManager.CreatePushNotificationChannelForApplicationAsync().AsTask().Result;
 
-            deviceRegMesg.ChannelUri = registartion.Uri;
-            deviceRegMesg.ExpirationTime = registartion.ExpirationTime;
+            deviceRegMesg.ChannelUri = channel.Uri;
+            deviceRegMesg.ExpirationTime = channel.ExpirationTime;
             return deviceRegMesg;
         }
     }

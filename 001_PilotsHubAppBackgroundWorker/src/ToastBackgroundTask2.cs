@@ -67,13 +67,11 @@ namespace PilotsHubApp.BackgroundWorker
 
         private async Task ToastIfContentAvailable(IBackgroundTaskInstance taskInstance)
         {
-            string formFactor;
-            string locale = string.Empty;
-            string ring = string.Empty;
+            string taskName, formFactor, locale;
 
-            // Form factor, ring and locale come back out of the task name they were encoded into
+            // The form factor and locale come back out of the task name they were encoded into
             // when the task was registered.
-            BackGroundTaskManager.DecodeBackGroundTaskName(taskInstance.Task.Name, out formFactor, out ring, out locale);
+            BackGroundTaskManager.DecodeBackGroundTaskName(taskInstance.Task.Name, out taskName, out formFactor, out locale);
 
             // Services must be initialized before the reminder and network checks use them.
             InitializeCoreAppServices(locale);
@@ -92,7 +90,7 @@ namespace PilotsHubApp.BackgroundWorker
                     // Check if there needs to be a toast sent.
                     var newContent = await PilotService.Instance.GetToastableContent(NativeService.Instance.BuildLabString,
                         locale,
-                        ring,
+                        formFactor,
                         NativeService.Instance.ClientDeviceId,
                         Core.ApplicationModel.RingName,
                         _cancelTokenSource.Token);
