@@ -64,7 +64,7 @@ namespace PilotsHubApp.BackgroundWorker
 
         public Windows.Foundation.IAsyncOperation<string> Authenticate(string endpoint)
         {
-            return this.AuthenticateAsync(endpoint).AsAsyncOperation<string>();
+            return this.AuthenticateAsync(endpoint).AsAsyncOperation();
         }
 
         private const string AuthenticationPolicy = "MBI_SSL";

@@ -196,7 +196,6 @@ namespace PilotsHubApp.BackgroundWorker
             // per element.
             XmlDocument tileXml = TileUpdateManager.GetTemplateContent(tileType);
 
-            var debug = System.Xml.Linq.XDocument.Parse(tileXml.GetXml()).ToString();
             int iTextField = 0;
 
             var textElements = tileXml.GetElementsByTagName("text");
@@ -219,8 +218,6 @@ namespace PilotsHubApp.BackgroundWorker
                 if (i < images.Count)
                     imageElements.Item((uint)i).AppendChild(tileXml.CreateTextNode(images.ElementAt(i)));
             }
-
-            debug = System.Xml.Linq.XDocument.Parse(tileXml.GetXml()).ToString();
 
             return new TileNotification(tileXml);
         }

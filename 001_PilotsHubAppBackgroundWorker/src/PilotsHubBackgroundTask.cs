@@ -23,7 +23,7 @@ namespace PilotsHubApp.BackgroundWorker
                 {
                     _cancelTokenSource = new CancellationTokenSource();
                     deferral = taskInstance.GetDeferral();
-                    taskInstance.Canceled += new BackgroundTaskCanceledEventHandler(OnCanceled);
+                    taskInstance.Canceled += OnCanceled;
                     // Wait blocks until registration ends or cancellation fires; a canceled wait
                     // throws OperationCanceledException, which is logged below.
                     PreinstallTaskWorker.RunTask("windowsphone").Wait(_cancelTokenSource.Token);

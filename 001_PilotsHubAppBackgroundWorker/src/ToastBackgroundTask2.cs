@@ -40,7 +40,7 @@ namespace PilotsHubApp.BackgroundWorker
                 {
                     _cancelTokenSource = new CancellationTokenSource();
                     deferral = taskInstance.GetDeferral();
-                    taskInstance.Canceled += new BackgroundTaskCanceledEventHandler(OnCanceled);
+                    taskInstance.Canceled += OnCanceled;
                     // A canceled wait throws OperationCanceledException, which is logged like any
                     // other failure.
                     ToastIfContentAvailable(taskInstance).Wait(_cancelTokenSource.Token);
@@ -178,7 +178,7 @@ namespace PilotsHubApp.BackgroundWorker
             PackageVersion version = Package.Current.Id.Version;
             // The package version is converted to System.Version; the service instances are shared
             // singletons.
-            ApplicationModel.InitializeInternal(new Version((int)version.Major, (int)version.Minor, (int)version.Build, (int)version.Revision), StorageService.Instance, NetworkService.Instance, NotificationService.Instance, NativeService.Instance, UserIdentityService.Instance, PersistencyDataService.Instance, null, locale);
+            ApplicationModel.InitializeInternal(new Version(version.Major, version.Minor, version.Build, version.Revision), StorageService.Instance, NetworkService.Instance, NotificationService.Instance, NativeService.Instance, UserIdentityService.Instance, PersistencyDataService.Instance, null, locale);
             // Marks authentication as running in the background, where no UI can be shown.
             ApplicationModel.UserIdentityService.AuthenticateInBackground = true;
         }

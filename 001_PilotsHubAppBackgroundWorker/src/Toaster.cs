@@ -83,8 +83,7 @@ namespace PilotsHubApp.BackgroundWorker
 
         protected IEnumerable<ToastData> FilterOutReadToasts(List<ToastData> unToastedData)
         {
-            IEnumerable<ToastData> unReadToasts = unToastedData.Where(toastData => !toastData.Viewed);
-            return unReadToasts;
+            return unToastedData.Where(toastData => !toastData.Viewed);
         }
 
         /// <summary>

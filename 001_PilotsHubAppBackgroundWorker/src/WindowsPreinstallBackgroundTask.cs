@@ -25,7 +25,7 @@ namespace PilotsHubApp.BackgroundWorker
                 {
                     _cancelTokenSource = new CancellationTokenSource();
                     deferral = taskInstance.GetDeferral();
-                    taskInstance.Canceled += new BackgroundTaskCanceledEventHandler(OnCanceled);
+                    taskInstance.Canceled += OnCanceled;
                     // Blocks until registration finishes; cancellation throws
                     // OperationCanceledException, which is logged below.
                     PreinstallTaskWorker.RunTask("windows").Wait(_cancelTokenSource.Token);

@@ -63,7 +63,6 @@ namespace WinStoreTasks
             var deferral = args?.GetDeferral();            
             try
             {
-                ValueSet valueSet = new ValueSet();
                 var request = args?.Request;
                 var context = request?.Message;
                 string commandName = null;
@@ -79,7 +78,7 @@ namespace WinStoreTasks
 
                 if (request != null)
                 {
-                    var response = await request.SendResponseAsync(result);
+                    await request.SendResponseAsync(result);
                 }
 
             }
