@@ -15,7 +15,7 @@ namespace PilotsHubApp.DataModel
 
         public static FileLogger Instance { get; } = new FileLogger();
 
-        public void InitilizeInternal()
+        public void InitializeInternal()
         {
             _initialized = true;
         }

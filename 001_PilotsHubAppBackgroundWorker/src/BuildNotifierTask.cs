@@ -91,7 +91,7 @@ namespace PilotsHubApp.BackgroundWorker
 
             var assemblyVersion = Windows.ApplicationModel.Package.Current.Id.Version;
             Core.ApplicationModel.InitializeInternal(new Version(assemblyVersion.Major, assemblyVersion.Minor, assemblyVersion.Build, assemblyVersion.Revision), UniversalAppCommon.Storage.Concrete.StorageService.Instance, NetworkService.Instance, NotificationService.Instance, NativeService.Instance, UserIdentityService.Instance, PersistencyDataService.Instance, null, locale);
-            FileLogger.Instance.InitilizeInternal();
+            FileLogger.Instance.InitializeInternal();
             // Authentication here must not prompt, because the task runs without a foreground
             // window.
             ApplicationModel.UserIdentityService.AuthenticateInBackground = true;

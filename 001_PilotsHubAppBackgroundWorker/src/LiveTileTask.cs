@@ -233,7 +233,7 @@ namespace PilotsHubApp.BackgroundWorker
 
             var assemblyVersion = Windows.ApplicationModel.Package.Current.Id.Version;
             Core.ApplicationModel.InitializeInternal(new Version(assemblyVersion.Major, assemblyVersion.Minor, assemblyVersion.Build, assemblyVersion.Revision), UniversalAppCommon.Storage.Concrete.StorageService.Instance, NetworkService.Instance, NotificationService.Instance, NativeService.Instance, UserIdentityService.Instance, PersistencyDataService.Instance, null, locale);
-            FileLogger.Instance.InitilizeInternal();
+            FileLogger.Instance.InitializeInternal();
             // Marks authentication as running without UI, since a background task cannot show a
             // sign-in prompt.
             ApplicationModel.UserIdentityService.AuthenticateInBackground = true;

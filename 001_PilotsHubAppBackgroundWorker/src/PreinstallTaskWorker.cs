@@ -22,7 +22,7 @@ namespace PilotsHubApp.BackgroundWorker
                 AppLogger.LogInfo("Starting preinstall task");
 
                 // this call assures that the custom logger is called.
-                FileLogger.Instance.InitilizeInternal();
+                FileLogger.Instance.InitializeInternal();
 
                 ResourceLoader resourceLoader = ResourceLoader.GetForViewIndependentUse();
                 // Falls back to the application model locale when the resource loader is missing

@@ -171,7 +171,7 @@ namespace PilotsHubApp.BackgroundWorker
             AppLogger.Initialize(FileLogger.Instance);
  
             // this call assures that the custom logger is called.
-            FileLogger.Instance.InitilizeInternal();
+            FileLogger.Instance.InitializeInternal();
 
             AppLogger.LogInfo("Starting toasting background task");
 
